@@ -58,6 +58,43 @@ namespace OcularSysTray {
       this.components = new System.ComponentModel.Container();
     }
     
+    private const int WM_DEVICECHANGE = 0x0219;
+    
+    private const int DBT_DEVICEARRIVAL = 0x8000;
+    
+    private const int DBT_DEVICEREMOVECOMPLETE = 0x8004;
+    
+    private const int DBT_DEVTYP_DEVICEINTERFACE = 5;
+    
+    private const uint DEVICE_NOTIFY_WINDOW_HANDLE = 0;
+    
+    /// <summary>
+    /// Registers the form's window for arrivals and removals of HID device interfaces.
+    /// </summary>
+    public unsafe void CreateNotification() {
+      _DEV_BROADCAST_DEVICEINTERFACE_W filter = new _DEV_BROADCAST_DEVICEINTERFACE_W();
+      // dbcc_size, dbcc_devicetype, dbcc_reserved, then dbcc_classguid at byte 12.
+      int* header = ((int*)(&filter));
+      header[0] = sizeof(_DEV_BROADCAST_DEVICEINTERFACE_W);
+      header[1] = DBT_DEVTYP_DEVICEINTERFACE;
+      *((System.Guid*)(header + 3)) = Module1.HidInterfaceGuid;
+      this.hDevNotify = Module1.RegisterDeviceNotificationW(((void*)(this.form.Handle)), &filter, DEVICE_NOTIFY_WINDOW_HANDLE);
+      if ((this.hDevNotify == null)) {
+        NotificationException exception = new NotificationException();
+        exception.errMsg = "RegisterDeviceNotification failed";
+        throw exception;
+      }
+    }
+    
+    /// <summary>
+    /// A device plugged in or pulled out makes the device list be read again.
+    /// </summary>
+    public void HandleNotification(ref System.Windows.Forms.Message m) {
+      if (((m.Msg == WM_DEVICECHANGE) && ((((int)(m.WParam)) == DBT_DEVICEARRIVAL) || (((int)(m.WParam)) == DBT_DEVICEREMOVECOMPLETE)))) {
+        Module1.EnumOcularDevices();
+      }
+    }
+    
     public unsafe void DeleteNotification() {
       // Skips the unregister call when no registration was made.
       if ((this.hDevNotify != null)) {
@@ -227,6 +264,10 @@ namespace OcularSysTray {
       Module1.DeleteMutexObject();
       this.notification.DeleteNotification();
       this.Close();
+    }
+    
+    private void StartConfigUtility_Click(System.Object sender, System.EventArgs e) {
+      System.Diagnostics.Process.Start(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "ConfigUtility.exe"));
     }
     
     private void MouseReporting_Click(System.Object sender, System.EventArgs e) {
