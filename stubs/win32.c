@@ -6,13 +6,18 @@
  * device interface, its name the interface path. Enumeration reads the folder at the call, so
  * creating or deleting a file plugs or unplugs a device. CreateFileW opens a device's file and
  * WriteFile appends to it, so the file holds every command the device received, in order.
+ * A registered window is told of each file created or deleted there by a WM_DEVICECHANGE, posted
+ * through the X server as Mono's Windows Forms posts its own messages.
  */
 #include <dirent.h>
 #include <fcntl.h>
+#include <pthread.h>
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/inotify.h>
 #include <unistd.h>
+#include <xcb/xcb.h>
 
 typedef int BOOL;
 
@@ -109,13 +114,64 @@ BOOL CloseHandle(void *handle)
     return close((int)(intptr_t)handle) == 0;
 }
 
+/* A device-change registration: the window told and the thread watching the device folder. */
+struct registration {
+    uint32_t window;
+    int inotify;
+    int watch;
+    pthread_t thread;
+};
+
+static void *watch_devices(void *arg)
+{
+    struct registration *registration = arg;
+    xcb_connection_t *connection = xcb_connect(NULL, NULL);
+    const char *name = "_SWF_PostMessageAtom";
+    xcb_intern_atom_reply_t *atom = xcb_intern_atom_reply(connection, xcb_intern_atom(connection, 0, strlen(name), name), NULL);
+    char buffer[4096] __attribute__((aligned(8)));
+    ssize_t length;
+    while (atom && (length = read(registration->inotify, buffer, sizeof buffer)) > 0) {
+        for (char *next = buffer; next < buffer + length;) {
+            struct inotify_event *change = (struct inotify_event *)next;
+            next += sizeof *change + change->len;
+            if (change->mask & IN_IGNORED)
+                goto done;
+            /* hwnd, WM_DEVICECHANGE, DBT_DEVICEARRIVAL or DBT_DEVICEREMOVECOMPLETE, lParam */
+            xcb_client_message_event_t message = {
+                .response_type = XCB_CLIENT_MESSAGE, .format = 32,
+                .window = registration->window, .type = atom->atom,
+                .data.data32 = { registration->window, 0x0219, change->mask & (IN_CREATE | IN_MOVED_TO) ? 0x8000 : 0x8004 },
+            };
+            xcb_send_event(connection, 0, registration->window, 0, (const char *)&message);
+            xcb_flush(connection);
+        }
+    }
+done:
+    free(atom);
+    xcb_disconnect(connection);
+    return NULL;
+}
+
 void *RegisterDeviceNotificationW(void *recipient, void *filter, uint32_t flags)
 {
-    return malloc(1);
+    struct registration *registration = calloc(1, sizeof *registration);
+    const char *folder = getenv("STUB_HID_DEVICES");
+    registration->window = (uint32_t)(uintptr_t)recipient;
+    registration->inotify = inotify_init();
+    registration->watch = folder ? inotify_add_watch(registration->inotify, folder, IN_CREATE | IN_DELETE | IN_MOVED_TO | IN_MOVED_FROM) : -1;
+    if (registration->watch >= 0)
+        pthread_create(&registration->thread, NULL, watch_devices, registration);
+    return registration;
 }
 
 BOOL UnregisterDeviceNotification(void *handle)
 {
-    free(handle);
+    struct registration *registration = handle;
+    if (registration->watch >= 0) {
+        inotify_rm_watch(registration->inotify, registration->watch);
+        pthread_join(registration->thread, NULL);
+    }
+    close(registration->inotify);
+    free(registration);
     return 1;
 }

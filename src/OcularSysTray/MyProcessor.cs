@@ -263,6 +263,9 @@ namespace OcularSysTray {
       // Both releases happen only here. Neither Dispose override runs them.
       Module1.DeleteMutexObject();
       this.notification.DeleteNotification();
+      // Mono's NotifyIcon does not join the components container, so Dispose would miss it and
+      // its finalizer would reach the closed display at shutdown.
+      this.notifyIcon1.Dispose();
       this.Close();
     }
     
