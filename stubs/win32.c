@@ -59,7 +59,6 @@ BOOL SetupDiEnumDeviceInterfaces(void *set, void *devinfo, const void *guid, uin
     struct device_list *list = set;
     if (index >= (uint32_t)list->count)
         return 0;
-    memcpy(data->guid, guid, sizeof data->guid);
     data->reserved = index;
     return 1;
 }
