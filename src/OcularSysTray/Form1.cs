@@ -38,9 +38,8 @@ namespace OcularSysTray {
         Module1.CreateMutexObject();
         Module1.EnumOcularDevices();
         Module1.EnableMouseReporting();
-        Notification newNotification = new Notification(this);
-        this.notification = newNotification;
-        newNotification.CreateNotification();
+        this.notification = new Notification(this);
+        this.notification.CreateNotification();
       }
       catch {
         base.Dispose(true);
@@ -80,15 +79,14 @@ namespace OcularSysTray {
       this.notifyIcon1 = new System.Windows.Forms.NotifyIcon(this.components);
       this.contextMenuStrip1.SuspendLayout();
       this.SuspendLayout();
-      System.Windows.Forms.ToolStripItem[] items = new System.Windows.Forms.ToolStripItem[7];
-      items[0] = this.StartConfigUtility;
-      items[1] = this.toolStripSeparator1;
-      items[2] = this.MouseReporting;
-      items[3] = this.toolStripSeparator2;
-      items[4] = this.SetRightClick;
-      items[5] = this.toolStripSeparator3;
-      items[6] = this.Exit;
-      this.contextMenuStrip1.Items.AddRange(items);
+      this.contextMenuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+          this.StartConfigUtility,
+          this.toolStripSeparator1,
+          this.MouseReporting,
+          this.toolStripSeparator2,
+          this.SetRightClick,
+          this.toolStripSeparator3,
+          this.Exit});
       this.contextMenuStrip1.Name = "contextMenuStrip1";
       this.contextMenuStrip1.Size = new System.Drawing.Size(211, 110);
       this.StartConfigUtility.Image = ((System.Drawing.Image)(resources.GetObject("StartConfigUtility.Image")));
@@ -152,10 +150,9 @@ namespace OcularSysTray {
     }
     
     private void MouseReporting_Click(System.Object sender, System.EventArgs e) {
-      System.Windows.Forms.ToolStripMenuItem item = this.MouseReporting;
       // CheckOnClick flips Checked before Click fires, so an unchecked item means the user just
       // turned reporting off. Any other case, including another sender, turns reporting back on.
-      if (((sender == item) && !item.Checked)) {
+      if (((sender == this.MouseReporting) && !this.MouseReporting.Checked)) {
         this.MouseReporting.Checked = false;
         Module1.DisableMouseReporting();
         this.MouseReporting.Text = "Mouse Reporting Disabled";

@@ -80,9 +80,7 @@ namespace OcularSysTray {
       *((System.Guid*)(header + 3)) = Module1.HidInterfaceGuid;
       this.hDevNotify = Module1.RegisterDeviceNotificationW(((void*)(this.form.Handle)), &filter, DEVICE_NOTIFY_WINDOW_HANDLE);
       if ((this.hDevNotify == null)) {
-        NotificationException exception = new NotificationException();
-        exception.errMsg = "RegisterDeviceNotification failed";
-        throw exception;
+        throw new NotificationException { errMsg = "RegisterDeviceNotification failed" };
       }
     }
     
