@@ -55,7 +55,7 @@ namespace OcularSysTray {
     }
     
     void DisposeComponents() {
-      if ((components != null)) {
+      if (components != null) {
         components.Dispose();
       }
     }
@@ -152,7 +152,7 @@ namespace OcularSysTray {
     private void MouseReporting_Click(System.Object sender, System.EventArgs e) {
       // CheckOnClick flips Checked before Click fires, so an unchecked item means the user just
       // turned reporting off. Any other case, including another sender, turns reporting back on.
-      if (((sender == this.MouseReporting) && !this.MouseReporting.Checked)) {
+      if (sender == this.MouseReporting && !this.MouseReporting.Checked) {
         this.MouseReporting.Checked = false;
         Module1.DisableMouseReporting();
         this.MouseReporting.Text = "Mouse Reporting Disabled";
@@ -165,7 +165,7 @@ namespace OcularSysTray {
     }
 
     private void notifyIcon1_MouseClick(System.Object sender, System.Windows.Forms.MouseEventArgs e) {
-      if ((e.Button == System.Windows.Forms.MouseButtons.Left)) {
+      if (e.Button == System.Windows.Forms.MouseButtons.Left) {
         // ShowContextMenu is a non-public NotifyIcon method reached by reflection, so a left click
         // opens the same menu a right click does. This depends on that internal name existing.
         typeof(System.Windows.Forms.NotifyIcon).GetMethod("ShowContextMenu", (BindingFlags.Instance | BindingFlags.NonPublic)).Invoke(this.notifyIcon1, new object[0]);

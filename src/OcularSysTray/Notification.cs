@@ -49,7 +49,7 @@ namespace OcularSysTray {
     }
     
     void DisposeComponents() {
-      if ((components != null)) {
+      if (components != null) {
         components.Dispose();
       }
     }
@@ -74,12 +74,12 @@ namespace OcularSysTray {
     public unsafe void CreateNotification() {
       _DEV_BROADCAST_DEVICEINTERFACE_W filter = new _DEV_BROADCAST_DEVICEINTERFACE_W();
       // dbcc_size, dbcc_devicetype, dbcc_reserved, then dbcc_classguid at byte 12.
-      int* header = ((int*)(&filter));
+      int* header = (int*)&filter;
       header[0] = sizeof(_DEV_BROADCAST_DEVICEINTERFACE_W);
       header[1] = DBT_DEVTYP_DEVICEINTERFACE;
-      *((System.Guid*)(header + 3)) = Module1.HidInterfaceGuid;
-      this.hDevNotify = Module1.RegisterDeviceNotificationW(((void*)(this.form.Handle)), &filter, DEVICE_NOTIFY_WINDOW_HANDLE);
-      if ((this.hDevNotify == null)) {
+      *(System.Guid*)(header + 3) = Module1.HidInterfaceGuid;
+      this.hDevNotify = Module1.RegisterDeviceNotificationW((void*)this.form.Handle, &filter, DEVICE_NOTIFY_WINDOW_HANDLE);
+      if (this.hDevNotify == null) {
         throw new NotificationException { errMsg = "RegisterDeviceNotification failed" };
       }
     }
@@ -88,14 +88,14 @@ namespace OcularSysTray {
     /// A device plugged in or pulled out makes the device list be read again.
     /// </summary>
     public void HandleNotification(ref System.Windows.Forms.Message m) {
-      if (((m.Msg == WM_DEVICECHANGE) && ((((int)(m.WParam)) == DBT_DEVICEARRIVAL) || (((int)(m.WParam)) == DBT_DEVICEREMOVECOMPLETE)))) {
+      if (m.Msg == WM_DEVICECHANGE && ((int)m.WParam == DBT_DEVICEARRIVAL || (int)m.WParam == DBT_DEVICEREMOVECOMPLETE)) {
         Module1.EnumOcularDevices();
       }
     }
     
     public unsafe void DeleteNotification() {
       // Skips the unregister call when no registration was made.
-      if ((this.hDevNotify != null)) {
+      if (this.hDevNotify != null) {
         Module1.UnregisterDeviceNotification(this.hDevNotify);
       }
     }
